@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using MivoZa;
 using ZedGraph;
+using Label = System.Windows.Forms.Label;
 
 namespace ZentaRel.FileSystem
 {

@@ -36,6 +36,7 @@ namespace ZentaRel.FileSystem
         private ToolStripMenuItem addFileMenu;
         private ToolStripMenuItem deleteMenu;
         private ToolStripMenuItem renameMenu;
+        private ToolStripMenuItem saveMenu;
 
         private FileProgressCallback fileDataCb;
         private FileDataProgressBar fileDataProgressBar;
@@ -80,8 +81,9 @@ namespace ZentaRel.FileSystem
             this.addFileMenu = new ToolStripMenuItem("Add File", null, onAddFileClick);
             this.deleteMenu = new ToolStripMenuItem("Delete", null, onDeleteClick);
             this.renameMenu = new ToolStripMenuItem("Rename", null, RenameNode);
+            this.saveMenu = new ToolStripMenuItem("Save", null, onSaveClick);
 
-            this.contextMenu.Items.AddRange(new ToolStripItem[] { this.addFolderMenu, this.addFileMenu, this.deleteMenu, this.renameMenu });
+            this.contextMenu.Items.AddRange(new ToolStripItem[] { this.addFolderMenu, this.addFileMenu, this.deleteMenu, this.renameMenu, this.saveMenu });
             this.treeView.ContextMenuStrip = this.contextMenu;
 
             this.treeView.ImageList = this.imageListTree;
