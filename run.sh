@@ -11,7 +11,7 @@ TESTS=tests/ZentaRel.Tests/bin/Release
 PACKAGES="${NUGET_PACKAGES:-$HOME/.nuget/packages}"
 
 build() {
-    dotnet build tests/ZentaRel.Tests/ZentaRel.Tests.csproj -c Release -nologo -v q
+    dotnet build tests/ZentaRel.Tests/ZentaRel.Tests.csproj -c Release -nologo -v q -clp:NoSummary
     for dir in "$APP" "$TESTS"; do
         gcc -shared -fPIC -O2 -o "$dir/libdevice.wtq.so" stubs/device.c
         gcc -shared -fPIC -O2 -o "$dir/libECGRawx86.so" stubs/ecgraw.c
