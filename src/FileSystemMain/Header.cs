@@ -13,7 +13,7 @@ namespace FileSystemMain
             Waveform = new WaveformDatabaseHECG100();
         }
 
-        public string Name { get; private set; }
+        public string Name { get; set; }
         public WaveformDatabaseHECG100 Waveform { get; private set; }
     }
 }

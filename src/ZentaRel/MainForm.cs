@@ -116,7 +116,13 @@ namespace ZentaRel
 
             using (UpdateFWDlg updateFWDlg = new UpdateFWDlg(Device.UpdateFwFlash))
             {
-                updateFWDlg.ShowDialog(this);
+                // OK follows a completed update, after which the dialog exits the application.
+                // Under Mono that exit, made inside the dialog's loop, closes the windows but
+                // leaves the main loop waiting, so the process is ended here.
+                if (updateFWDlg.ShowDialog(this) == DialogResult.OK)
+                {
+                    Environment.Exit(0);
+                }
             }
         }
 

@@ -614,7 +614,9 @@ namespace ZentaRel.FileSystem
             {
                 MessageBox.Show("Fail to rename", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 e.CancelEdit = true;
+                return;
             }
+            customNodeData.NodeHeader.Name = e.Label;
         }
 
         /// <summary>
