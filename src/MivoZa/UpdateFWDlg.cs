@@ -100,10 +100,10 @@ namespace MivoZa
                 _nState = State;
             }
             
-            // Zero and negative values are skipped, so an error code of 0 or below never reaches
-            // the bar; positive values above the bar's maximum (100 by default) would make setting
-            // Value throw.
-            if (_nPercent != Percent && Percent > 0)
+            // Zero and negative values are skipped, and so is the error code of an error state, so
+            // only a percentage reaches the bar.
+            bool errorState = (FlashStatus)State == FlashStatus.ControlError || State >= (int)FlashStatus.EraseError;
+            if (_nPercent != Percent && Percent > 0 && !errorState)
             {
                 progressBar1.Value = Percent;
                 labelPercent.Text = Percent.ToString() + "% Complete";

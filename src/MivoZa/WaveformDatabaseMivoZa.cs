@@ -25,7 +25,8 @@ namespace MivoZa
 
         /// <summary>
         /// Blank lines are skipped and do not advance the line counter. Any parse error makes the
-        /// whole load return false, leaving whatever fields were already set.
+        /// whole load return false and drops the rows read so far; the header fields already set
+        /// stay.
         /// </summary>
         public bool LoadFile(StreamReader file)
         {
@@ -87,6 +88,7 @@ namespace MivoZa
             }
             catch (Exception)
             {
+                waveformSignal = null;
                 return false;
             }
 

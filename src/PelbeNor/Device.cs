@@ -410,13 +410,12 @@ namespace PelbeNor
             StringToIntPtr(fullPath, ref ptrPathHex, ref length);
 
             bool value = Device.HECGAddFolder(handle, ptrPathHex, length);
+            // The path buffer is released whatever the native call answers.
+            Marshal.FreeHGlobal(ptrPathHex);
             if (!value)
             {
                 return value;
             }
-
-            // The path buffer is released only after the native call succeeds.
-            Marshal.FreeHGlobal(ptrPathHex);
 
             return value;
         }
@@ -453,13 +452,12 @@ namespace PelbeNor
             Marshal.Copy(data, 0, ptrWaveVal, data.Length);
 
             int value = Device.HECGAddFile(handle, ptrPathHex, pathLen, sampleRate, length, ptrWaveVal);
+            Marshal.FreeHGlobal(ptrWaveVal);
+            Marshal.FreeHGlobal(ptrPathHex);
             if (value != (int)FlashStatus.Success)
             {
                 return value;
             }
-
-            Marshal.FreeHGlobal(ptrWaveVal);
-            Marshal.FreeHGlobal(ptrPathHex);
 
             return value;
         }
@@ -482,26 +480,30 @@ namespace PelbeNor
             IntPtr pValues;
             int nameLen = 0;
             IntPtr ptrPathHex = System.IntPtr.Zero;
-            // The path buffer is allocated before the empty-name check below.
-            StringToIntPtr(name + Device.FileExtension, ref ptrPathHex, ref nameLen);
-
             if (0 == name.Length)
             {
                 return false;
             }
 
+            // The path buffer is allocated only after the empty-name check above.
+            StringToIntPtr(name + Device.FileExtension, ref ptrPathHex, ref nameLen);
+
             bool value = Device.HECGGetFileData(handle, ptrPathHex, nameLen, out sampleRate, out length, out pValues, cb);
+            Marshal.FreeHGlobal(ptrPathHex);
             // Success with zero samples is still reported as false, and data stays as the caller
-            // left it.
+            // left it; the native array of a success is given back all the same.
             if (!value || 0 == length)
             {
+                if (value)
+                {
+                    Device.FreeArray(pValues);
+                }
                 return false;
             }
 
             data = new float[length];
             Marshal.Copy(pValues, data, 0, length);
             Device.FreeArray(pValues);
-            Marshal.FreeHGlobal(ptrPathHex);
 
             return value;
         }
@@ -538,13 +540,13 @@ namespace PelbeNor
             // Both paths go to native code as null-terminated ASCII with their lengths including
             // the terminator.
             bool value = Device.HECGMoveItem(handle, type, ptrOriPath, oriLen, ptrNewPath, newLen);
+            Marshal.FreeHGlobal(ptrOriPath);
+            Marshal.FreeHGlobal(ptrNewPath);
             if (!value)
             {
                 return false;
             }
 
-            Marshal.FreeHGlobal(ptrOriPath);
-            Marshal.FreeHGlobal(ptrNewPath);
             return value;
         }
         /// <summary>
@@ -578,13 +580,13 @@ namespace PelbeNor
             // Names follow the same conversion as full paths, so the root name and backslashes are
             // rewritten here too.
             bool value = Device.HECGRenameItem(handle, type, ptrOriPath, oriLen, ptrNewPath, newLen);
+            Marshal.FreeHGlobal(ptrOriPath);
+            Marshal.FreeHGlobal(ptrNewPath);
             if (!value)
             {
                 return false;
             }
 
-            Marshal.FreeHGlobal(ptrOriPath);
-            Marshal.FreeHGlobal(ptrNewPath);
             return value;
         }
         /// <summary>
@@ -613,12 +615,11 @@ namespace PelbeNor
             // The type selects file or folder on the device; only type 1 has the extension
             // appended.
             bool value = Device.HECGDeleteItem(handle, type, ptrPathHex, length);
+            Marshal.FreeHGlobal(ptrPathHex);
             if (!value)
             {
                 return false;
             }
-
-            Marshal.FreeHGlobal(ptrPathHex);
 
             return value;
         }

@@ -56,6 +56,7 @@ namespace ZentaRel.Tests
         {
             Assert.False(new WaveformDatabaseMivoZa(TestCard.WriteText("not a waveform\n")).IsValid);
             Assert.False(new WaveformDatabaseMivoZa(TestCard.WriteText("100\n5\n")).IsValid);
+            Assert.False(new WaveformDatabaseMivoZa(TestCard.WriteText("100\n3\n1\nI\n1\nx\n3\n")).IsValid);
             Assert.False(new WaveformDatabaseMivoZa(Path.Combine(Path.GetTempPath(), "missing.txt")).IsValid);
             Assert.False(new WaveformDatabaseMivoZa().LoadFile((StreamReader)null));
         }

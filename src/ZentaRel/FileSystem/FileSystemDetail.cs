@@ -288,10 +288,12 @@ namespace ZentaRel.FileSystem
         {
 
             bool connected = MainForm.Instance.Connected;
-            // On disconnect only the labels are reset. currentNodeData and the preview graph are
-            // left as they were, so a later UpdateLanguage shows the old node again.
+            // On disconnect the labels are reset, the preview is hidden and the node is forgotten,
+            // so a later UpdateLanguage shows nothing.
             if (!connected)
             {
+                this.currentNodeData = null;
+                this.previewGraph.Visible = false;
                 this.imageNameLabel.Image = null;
                 this.imageNameLabel.Text = Utils.GetLangText("Name");
                 this.labelType.Visible = false;
@@ -409,19 +411,22 @@ namespace ZentaRel.FileSystem
 
             protected override void OnPaint(PaintEventArgs e)
             {
-                if (Image != null)
+                using (SolidBrush brush = new SolidBrush(ForeColor))
                 {
-                    // Draws image next to the text
-                    e.Graphics.DrawImage(Image, new Rectangle(0, 0, 22, 22));
-                    e.Graphics.DrawString(Text, Font,
-                                        new SolidBrush(ForeColor),
-                                        (float)23, (float)5);
-                }
-                else
-                {
-                    e.Graphics.DrawString(Text, Font,
-                                        new SolidBrush(ForeColor),
-                                        (float)0, (float)5);
+                    if (Image != null)
+                    {
+                        // Draws image next to the text
+                        e.Graphics.DrawImage(Image, new Rectangle(0, 0, 22, 22));
+                        e.Graphics.DrawString(Text, Font,
+                                            brush,
+                                            (float)23, (float)5);
+                    }
+                    else
+                    {
+                        e.Graphics.DrawString(Text, Font,
+                                            brush,
+                                            (float)0, (float)5);
+                    }
                 }
             }
             protected override void OnTextChanged(EventArgs e)

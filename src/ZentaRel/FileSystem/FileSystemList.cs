@@ -27,6 +27,7 @@ namespace ZentaRel.FileSystem
         private static int MAX_FOLDER_NAME_LEN = 40;
         private static int MAX_LAYER_ITEM = 100;
         private static string ROOT_NAME = "HECGG100";
+        private static string NAME_PATTERN = "^[A-Z0-9\\[\\] _.,#-]+$";
         private static int SHOW_PROGRESS_BAR_LEN_MIN = 5000;
 
         public EventHandler<FileSystemMain.CustomNodeData> SetDetail;
@@ -444,6 +445,12 @@ namespace ZentaRel.FileSystem
                         MessageBox.Show("File is empty", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         return;
                     }
+                    // The name must pass the checks that a rename makes.
+                    if (newNode.Text.Length > MAX_FILE_NAME_LEN || !Regex.IsMatch(newNode.Text, NAME_PATTERN))
+                    {
+                        MessageBox.Show("Invalid name", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        return;
+                    }
                     this.treeView.SelectedNode.Nodes.Add(newNode);
                     if(i == dialog.FileNames.Length - 1)
                     {
@@ -505,7 +512,11 @@ namespace ZentaRel.FileSystem
             if (MessageBox.Show("Delete this?", "Confirm Delete", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
                 CustomNodeData customNodeData = (CustomNodeData)this.treeView.SelectedNode.Tag;
-                Device.DeleteItem(MainForm.Instance.DeviceHandle, (int)customNodeData.Type, this.treeView.SelectedNode.FullPath);
+                if (!Device.DeleteItem(MainForm.Instance.DeviceHandle, (int)customNodeData.Type, this.treeView.SelectedNode.FullPath))
+                {
+                    MessageBox.Show("Fail to delete", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
                 TreeNode parentNode = this.treeView.SelectedNode.Parent;
                 this.treeView.SelectedNode.Remove();
                 // Selecting the parent keeps SelectedNode non-null for the buttons and later
@@ -598,7 +609,7 @@ namespace ZentaRel.FileSystem
             }
 
             // 허용된 문자만 체크 (알파벳, 숫자, 공백 허용) - device 규격
-            Regex regex = new Regex("^[A-Z0-9\\[\\] _.,#-]+$");
+            Regex regex = new Regex(NAME_PATTERN);
             if (!regex.IsMatch(e.Label))
             {
                 MessageBox.Show("Invalid name", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -813,7 +824,7 @@ namespace ZentaRel.FileSystem
                 return;
             }
 
-            if (this.treeView.SelectedNode.Nodes.Count + 1 > MAX_LAYER_ITEM)
+            if (targetNode.Nodes.Count + 1 > MAX_LAYER_ITEM)
             {
                 MessageBox.Show(string.Format("Over {0} item", MAX_LAYER_ITEM), "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
@@ -822,13 +833,28 @@ namespace ZentaRel.FileSystem
             // Drops onto a file node are ignored.
             if (targetNode != null && sourceNode != null && ((CustomNodeData)targetNode.Tag).Type == DataType.FOLDER) // 폴더에만 추가 가능
             {
+                // A folder that already holds an item of this name keeps the node where it is.
+                if (NodeExists(targetNode, sourceNode.Text))
+                {
+                    if (sourceNode.Parent != targetNode)
+                    {
+                        MessageBox.Show("Name exited", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    }
+                    return;
+                }
+
+                // The device path uses a backslash, not treeView.PathSeparator. The tree follows
+                // only a move that the device made.
+                if (!Device.MoveItem(MainForm.Instance.DeviceHandle, (int)customNodeData.Type, this.prepath, targetNode.FullPath + "\\" + sourceNode.Text))
+                {
+                    MessageBox.Show("Fail to move", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
+
                 // 기존 노드 제거 후 새로운 위치에 추가
                 sourceNode.Remove();
                 targetNode.Nodes.Add(sourceNode);
                 targetNode.Expand();
-
-                // The device path uses a backslash, not treeView.PathSeparator.
-                Device.MoveItem(MainForm.Instance.DeviceHandle, (int)customNodeData.Type, this.prepath, targetNode.FullPath + "\\" + sourceNode.Text);
             }
         }
 
@@ -879,12 +905,13 @@ namespace ZentaRel.FileSystem
                 int size = 0;
                 Device.InitMap(MainForm.Instance.DeviceHandle, ref data, ref size);
 
-                // A map shorter than 4 bytes leaves the tree as it was.
-                if(size < 4 || data.Length < 4) return;
-
-
-                this.LoadFileSystem(data, size);
-                treeView.Focus();
+                // A map shorter than 4 bytes leaves the tree as it was; the buttons below are
+                // enabled all the same.
+                if(size >= 4 && data.Length >= 4)
+                {
+                    this.LoadFileSystem(data, size);
+                    treeView.Focus();
+                }
             }
             else
             {
