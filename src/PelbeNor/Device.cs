@@ -412,10 +412,6 @@ namespace PelbeNor
             bool value = Device.HECGAddFolder(handle, ptrPathHex, length);
             // The path buffer is released whatever the native call answers.
             Marshal.FreeHGlobal(ptrPathHex);
-            if (!value)
-            {
-                return value;
-            }
 
             return value;
         }
@@ -454,10 +450,6 @@ namespace PelbeNor
             int value = Device.HECGAddFile(handle, ptrPathHex, pathLen, sampleRate, length, ptrWaveVal);
             Marshal.FreeHGlobal(ptrWaveVal);
             Marshal.FreeHGlobal(ptrPathHex);
-            if (value != (int)FlashStatus.Success)
-            {
-                return value;
-            }
 
             return value;
         }
@@ -542,11 +534,6 @@ namespace PelbeNor
             bool value = Device.HECGMoveItem(handle, type, ptrOriPath, oriLen, ptrNewPath, newLen);
             Marshal.FreeHGlobal(ptrOriPath);
             Marshal.FreeHGlobal(ptrNewPath);
-            if (!value)
-            {
-                return false;
-            }
-
             return value;
         }
         /// <summary>
@@ -582,11 +569,6 @@ namespace PelbeNor
             bool value = Device.HECGRenameItem(handle, type, ptrOriPath, oriLen, ptrNewPath, newLen);
             Marshal.FreeHGlobal(ptrOriPath);
             Marshal.FreeHGlobal(ptrNewPath);
-            if (!value)
-            {
-                return false;
-            }
-
             return value;
         }
         /// <summary>
@@ -616,10 +598,6 @@ namespace PelbeNor
             // appended.
             bool value = Device.HECGDeleteItem(handle, type, ptrPathHex, length);
             Marshal.FreeHGlobal(ptrPathHex);
-            if (!value)
-            {
-                return false;
-            }
 
             return value;
         }
