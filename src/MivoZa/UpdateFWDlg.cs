@@ -142,9 +142,9 @@ namespace MivoZa
         /// </summary>
         private void BurnFWThread()
         {
-            IntPtr buffer = MainForm.Instance.DeviceHandle;
-            updateFwFlash(ref buffer, flashProgressCb);
-            MainForm.Instance.DeviceHandle = buffer;
+            IntPtr handle = MainForm.Instance.DeviceHandle;
+            updateFwFlash(ref handle, flashProgressCb);
+            MainForm.Instance.DeviceHandle = handle;
         }
 
         /// <summary>

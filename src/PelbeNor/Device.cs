@@ -66,7 +66,7 @@ namespace PelbeNor
         /// <param name="file">The file path.</param>
         /// <param name="hwInfo">The hw information.</param>
         [DllImport(DllFilePath, EntryPoint = "HECGUpdateFwLoadFile", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        public static extern int HECGpdateFwLoadFile(IntPtr handle, string file, out HW_INFORMATION hwInfo);
+        public static extern int HECGUpdateFwLoadFile(IntPtr handle, string file, out HW_INFORMATION hwInfo);
         /// <summary>
         /// Updates the fw flash.
         /// </summary>
@@ -99,12 +99,12 @@ namespace PelbeNor
         [DllImport(DllFilePath, EntryPoint = "HECGGetDeviceID", CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr HECGGetDeviceID(IntPtr handle);
         /// <summary>
-        /// Determines whether [SD card exit] [the specified handle].
+        /// Determines whether the device holds an SD card.
         /// </summary>
         /// <param name="handle">The handle.</param>
         [DllImport(DllFilePath, EntryPoint = "HECGSDCardTest", CallingConvention = CallingConvention.Cdecl)]
         [return: MarshalAs(UnmanagedType.I1)]
-        public static extern bool HECGSDCardExit(IntPtr handle);
+        public static extern bool HECGSDCardTest(IntPtr handle);
         /// <summary>
         /// Frees the array.
         /// </summary>
@@ -183,10 +183,10 @@ namespace PelbeNor
         /// <param name="handle">The handle of the device.</param>
         /// <param name="type">The type.</param>
         /// <param name="fullPath">The full path.</param>
-        /// <param name="lenght">The lenght.</param>
+        /// <param name="length">The length.</param>
         [DllImport(DllFilePath, EntryPoint = "HECGDeleteItem", CallingConvention = CallingConvention.Cdecl)]
         [return: MarshalAs(UnmanagedType.I1)]
-        public static extern bool HECGDeleteItem(IntPtr handle, int type, IntPtr fullPath, int lenght);
+        public static extern bool HECGDeleteItem(IntPtr handle, int type, IntPtr fullPath, int length);
 
         /// <summary>
         /// Frees the specified handle.
@@ -262,7 +262,7 @@ namespace PelbeNor
                 hwInfo = new HW_INFORMATION();
                 return (int)FlashStatus.FileOpenError;
             }
-            return HECGpdateFwLoadFile(handle, file, out hwInfo);
+            return HECGUpdateFwLoadFile(handle, file, out hwInfo);
         }
         /// <summary>
         /// Updates the fw flash.
@@ -327,17 +327,17 @@ namespace PelbeNor
             return Marshal.PtrToStringAnsi(Device.HECGGetDeviceID(handle));
         }
         /// <summary>
-        /// Determines whether [SD card exit] [the specified handle].
+        /// Determines whether the device holds an SD card.
         /// </summary>
         /// <param name="handle">The handle of the device.</param>
-        public static bool SDCardExit(IntPtr handle)
+        public static bool SDCardExists(IntPtr handle)
         {
             if (IntPtr.Zero == handle)
             {
                 return false;
             }
 
-            return Device.HECGSDCardExit(handle);
+            return Device.HECGSDCardTest(handle);
         }
         /// <summary>
         /// Initializes the map.

@@ -164,11 +164,11 @@ namespace ZentaRel.FileSystem
 
         private void SetDataTypeUI()
         {
-            bool aux = dataType == FileSystemMain.DataType.FILE;
-            this.labelTime.Visible = aux;
-            this.labelTimeValue.Visible = aux;
-            this.labelFPS.Visible = aux;
-            this.labelFPSValue.Visible = aux;
+            bool isFile = dataType == FileSystemMain.DataType.FILE;
+            this.labelTime.Visible = isFile;
+            this.labelTimeValue.Visible = isFile;
+            this.labelFPS.Visible = isFile;
+            this.labelFPSValue.Visible = isFile;
         }
         private void TruncateLabelText(Label label, string fullText)
         {

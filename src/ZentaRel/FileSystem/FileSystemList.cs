@@ -894,7 +894,7 @@ namespace ZentaRel.FileSystem
             if (connected)
             {
                 // Without a card the application exits, because the panel has nothing to show.
-                if(!Device.SDCardExit(MainForm.Instance.DeviceHandle))
+                if(!Device.SDCardExists(MainForm.Instance.DeviceHandle))
                 {
                     MessageBox.Show("Confirm SD card connection. Need to restart system.", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     Application.Exit();
