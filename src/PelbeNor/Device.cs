@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.IO;
 using System.Text;
+using FileSystemMain;
 using ZentaRel;
 
 namespace PelbeNor
@@ -516,7 +517,7 @@ namespace PelbeNor
             string extName = "";
             // Type 1 marks a file, which gets the extension; any other type is used as a folder
             // path without it.
-            if (type == 1)
+            if (type == (int)DataType.FILE)
             {
                 extName = Device.FileExtension;
             }
@@ -551,7 +552,7 @@ namespace PelbeNor
             }
 
             string extName = "";
-            if (type == 1)
+            if (type == (int)DataType.FILE)
             {
                 extName = Device.FileExtension;
             }
@@ -585,7 +586,7 @@ namespace PelbeNor
             }
 
             string extName = "";
-            if (type == 1)
+            if (type == (int)DataType.FILE)
             {
                 extName = Device.FileExtension;
             }

@@ -378,7 +378,7 @@ namespace ZentaRel.FileSystem
             if (!Device.AddFolder(MainForm.Instance.DeviceHandle, newNode.FullPath))
             {
                 MessageBox.Show("Fail to add folder", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                Device.DeleteItem(MainForm.Instance.DeviceHandle, 0, newNode.FullPath);
+                Device.DeleteItem(MainForm.Instance.DeviceHandle, (int)DataType.FOLDER, newNode.FullPath);
                 this.treeView.SelectedNode.Remove();
             }
         }
@@ -475,7 +475,7 @@ namespace ZentaRel.FileSystem
                     else if (ret != 0)
                     {
                         MessageBox.Show("Fail to add file", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        if (ret != 2)
+                        if (ret != (int)FlashStatus.FileNameEmpty)
                         {
                             Device.DeleteItem(MainForm.Instance.DeviceHandle, (int)DataType.FILE, newNode.FullPath);
                         }
