@@ -445,7 +445,7 @@ namespace PelbeNor
 
             // Unmanaged copy of the samples, 4 bytes each; e.g. 1000 floats take 4000 bytes. The
             // length argument is passed separately and is not checked against data.Length.
-            IntPtr ptrWaveVal = Marshal.AllocHGlobal((int)(data.Length * sizeof(float)));
+            IntPtr ptrWaveVal = Marshal.AllocHGlobal(data.Length * sizeof(float));
             Marshal.Copy(data, 0, ptrWaveVal, data.Length);
 
             int value = Device.HECGAddFile(handle, ptrPathHex, pathLen, sampleRate, length, ptrWaveVal);

@@ -419,13 +419,13 @@ namespace ZentaRel.FileSystem
                         e.Graphics.DrawImage(Image, new Rectangle(0, 0, 22, 22));
                         e.Graphics.DrawString(Text, Font,
                                             brush,
-                                            (float)23, (float)5);
+                                            23, 5);
                     }
                     else
                     {
                         e.Graphics.DrawString(Text, Font,
                                             brush,
-                                            (float)0, (float)5);
+                                            0, 5);
                     }
                 }
             }

@@ -168,7 +168,7 @@ namespace ZentaRel.FileSystem
 
                 for (; !(data[offset + 5 + length]).Equals((byte)0x00); length++)
                 {
-                    int byteValue = (int)data[offset + 5 + length];
+                    int byteValue = data[offset + 5 + length];
                     if (byteValue == 0) break;
                     name += ((char)byteValue).ToString();
                 }
@@ -312,8 +312,7 @@ namespace ZentaRel.FileSystem
             }
 
             TreeNode newNode = new TreeNode(nodeName) { ImageIndex = (int)datatype, SelectedImageIndex = (int)datatype };
-            CustomNodeData newTag = new CustomNodeData(datatype, header);
-            newNode.Tag = newTag;
+            newNode.Tag = new CustomNodeData(datatype, header);
 
             return newNode;
         }
@@ -334,8 +333,7 @@ namespace ZentaRel.FileSystem
             }
 
             TreeNode newNode = new TreeNode(nodeName) { ImageIndex = (int)datatype, SelectedImageIndex = (int)datatype };
-            CustomNodeData newTag = new CustomNodeData(datatype, header);
-            newNode.Tag = newTag;
+            newNode.Tag = new CustomNodeData(datatype, header);
 
             return newNode;
         }
@@ -609,8 +607,7 @@ namespace ZentaRel.FileSystem
             }
 
             // 허용된 문자만 체크 (알파벳, 숫자, 공백 허용) - device 규격
-            Regex regex = new Regex(NAME_PATTERN);
-            if (!regex.IsMatch(e.Label))
+            if (!Regex.IsMatch(e.Label, NAME_PATTERN))
             {
                 MessageBox.Show("Invalid name", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
